@@ -1,0 +1,4 @@
+namespace Game.Frontend
+{
+    public enum FrontendScreen { MainMenu, LevelSelect, Gameplay }
+}

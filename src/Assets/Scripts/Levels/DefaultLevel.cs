@@ -1,0 +1,6 @@
+namespace Game.LevelSystem
+{
+    public sealed class DefaultLevel : LevelBase
+    {
+    }
+}

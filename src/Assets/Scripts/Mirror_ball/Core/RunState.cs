@@ -1,0 +1,4 @@
+namespace MirrorBall
+{
+    internal enum RunState { Flying, EditingMirror, Won }
+}

@@ -1,0 +1,2 @@
+using UnityEngine; using UnityEngine.UI;
+namespace Game.GameplayUI{public sealed class PlayerResourceView:PanelViewBase{[SerializeField] private IconValueView coinResource,keyResource; public void SetCoinCount(int v,bool a=true)=>coinResource.SetValue(v,a); public void SetKeyCount(int v,bool a=true)=>keyResource.SetValue(v,a); public override void Refresh(){coinResource.Refresh();keyResource.Refresh();}}}
