@@ -54,7 +54,8 @@ namespace Game.GameplayUI
         Ready,
         Recording,
         Replay,
-        Cooldown
+        Cooldown,
+        Unavailable
     }
 
     public enum UIButtonVisualState

@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Linq;
+using Play;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Starts the example's starts and drives them as a user would, catching what the player writes.</summary>
+    static class Support
+    {
+        static StringWriter output = new StringWriter();
+
+        public static void Start(string start)
+        {
+            output = new StringWriter();
+            Console.SetOut(output);
+            Assert.True(Starts.Begin(start));
+        }
+
+        /// <summary>Runs input commands (wait N, hold KEYS N, click LABEL) and returns the last screen.</summary>
+        public static string Run(params string[] commands) => commands.Select(Driver.Run).LastOrDefault();
+
+        /// <summary>The lines written since the last call.</summary>
+        public static string Log()
+        {
+            string text = output.ToString();
+            output.GetStringBuilder().Clear();
+            return text;
+        }
+
+        public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
+
+        public static T Set<T>(T target, string field, object value) => Host.Set(target, field, value);
+    }
+}
