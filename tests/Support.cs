@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using EchoPlatformer;
 using Play;
 using UnityEngine;
 using Xunit;
@@ -22,7 +23,12 @@ namespace Tests
         }
 
         /// <summary>Runs input commands (wait N, hold KEYS N, click LABEL) and returns the last screen.</summary>
-        public static string Run(params string[] commands) => commands.Select(Driver.Run).LastOrDefault();
+        public static string Run(params string[] commands)
+        {
+            string screen = null;
+            foreach (string command in commands) screen = Driver.Run(command);
+            return screen;
+        }
 
         /// <summary>The lines written since the last call.</summary>
         public static string Log()
@@ -33,6 +39,17 @@ namespace Tests
         }
 
         public static T Find<T>() where T : UnityEngine.Object => UnityEngine.Object.FindFirstObjectByType<T>();
+
+        public static T[] FindAll<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None);
+
+        public static EchoManager Echoes => Find<EchoManager>();
+
+        /// <summary>Puts a character down at x (a little above y) and lets it settle for a few frames.</summary>
+        public static void Place(ActorStatus actor, float x, float y = 1.2f, int settle = 5)
+        {
+            actor.Motor.Teleport(new Vector3(x, y, 0f));
+            Host.Frames(settle);
+        }
 
         public static T Set<T>(T target, string field, object value) => Host.Set(target, field, value);
     }

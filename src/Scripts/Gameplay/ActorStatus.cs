@@ -38,6 +38,7 @@ namespace EchoPlatformer
             Dead = false;
             stunnedUntil = 0f;
             LastReason = reason;
+            if (motor) motor.SetActiveMotor(true);
         }
 
         public abstract void Damage(string reason);

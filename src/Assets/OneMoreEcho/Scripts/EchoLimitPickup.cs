@@ -27,6 +27,7 @@ namespace EchoPlatformer
                     Owner = actor.gameObject;
                     transform.SetParent(actor.transform);
                     transform.localPosition = Vector3.up * 1.15f;
+                    if (GetComponent<Rigidbody>()) GetComponent<Rigidbody>().isKinematic = true;
                 }
             }
         }
@@ -36,6 +37,7 @@ namespace EchoPlatformer
             if (!Owner) return;
             transform.SetParent(null);
             Owner = null;
+            if (GetComponent<Rigidbody>()) GetComponent<Rigidbody>().isKinematic = false;
         }
         private void FixedUpdate() { if (!Owner && transform.position.y < -5f) transform.position = SpawnPoint; }
     }
