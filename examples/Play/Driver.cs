@@ -13,7 +13,7 @@ namespace Play
 {
     public static class Driver
     {
-        /// <summary>Runs one command (wait N, hold KEYS N, click LABEL) and returns what it says followed by the screen.</summary>
+        /// <summary>Runs one command (wait N, hold KEYS N, click LABEL: a click and the rest of its frame) and returns what it says followed by the screen.</summary>
         public static string Run(string command)
         {
             string[] words = command.Trim().Split(' ', 2);
@@ -47,6 +47,7 @@ namespace Play
             Button button = VisibleButtons().FirstOrDefault(b => b.interactable && Label(b) == label);
             if (button == null) return $"no active button '{label}'";
             button.onClick.Invoke();
+            Host.Frame();
             return null;
         }
 

@@ -33,8 +33,8 @@ namespace Play
             Host.AddScene(Bootstrap, BuildBootstrap);
             Host.AddScene(Frontend, BuildFrontend);
             Host.AddScene(Loading, BuildLoading);
-            Host.AddScene(Level01, () => BuildLevel(first, true));
-            Host.AddScene(Level02, () => BuildLevel(second, true));
+            Host.AddScene(Level01, () => BuildLevel(first, true, Vector3.zero));
+            Host.AddScene(Level02, () => BuildLevel(second, true, new Vector3(100f, 0f, 0f)));
         }
 
         public static LevelDefinition Definition(string id, string name, string description, LevelType type, string scene)
@@ -110,21 +110,21 @@ namespace Play
             Set(canvas.gameObject.AddComponent<LoadingScreen>(), "canvasGroup", group);
         }
 
-        /// <summary>A level scene: its DefaultLevel and spawn point, the gameplay (echoes, ground, coin, key, pickup, exit door) and its UI.</summary>
-        public static void BuildLevel(LevelDefinition definition, bool ownPanel)
+        /// <summary>A level scene at its place in the world: its DefaultLevel and spawn point, the gameplay (echoes, ground, coin, key, pickup, exit door) and its UI.</summary>
+        public static void BuildLevel(LevelDefinition definition, bool ownPanel, Vector3 origin)
         {
             var level = new GameObject("Level").AddComponent<DefaultLevel>();
             var spawn = new GameObject("PlayerSpawn");
             spawn.transform.SetParent(level.transform);
-            spawn.transform.position = new Vector3(-6f, 1.2f, 0f);
+            spawn.transform.position = origin + new Vector3(-6f, 1.2f, 0f);
             var root = new GameObject("GameplayRoot");
             Set(level, "definition", definition); Set(level, "gameplayRoot", root); Set(level, "playerSpawnPoint", spawn.transform);
             Set(root.AddComponent<EchoManager>(), "buildWorldOnAwake", false);
-            Shape("Ground", root, PrimitiveType.Cube, new Vector3(5f, -.5f, 0f), new Vector3(30f, 1f, 5f), false);
-            Shape("Coin", root, PrimitiveType.Sphere, new Vector3(-3f, .6f, 0f), Vector3.one * .5f, true).AddComponent<CoinItem>();
-            Shape("Key", root, PrimitiveType.Cube, new Vector3(0f, .6f, 0f), Vector3.one * .4f, true).AddComponent<KeyItem>();
-            Shape("Echo Limit Upgrade", root, PrimitiveType.Sphere, new Vector3(3f, 1.2f, 0f), Vector3.one * .65f, true).AddComponent<EchoLimitPickup>();
-            GameObject door = Shape("Exit Door", root, PrimitiveType.Cube, new Vector3(8f, 2f, 0f), new Vector3(.7f, 4f, 4.7f), false);
+            Shape("Ground", root, origin, PrimitiveType.Cube, new Vector3(5f, -.5f, 0f), new Vector3(30f, 1f, 5f), false);
+            Shape("Coin", root, origin, PrimitiveType.Sphere, new Vector3(-3f, .6f, 0f), Vector3.one * .5f, true).AddComponent<CoinItem>();
+            Shape("Key", root, origin, PrimitiveType.Cube, new Vector3(0f, .6f, 0f), Vector3.one * .4f, true).AddComponent<KeyItem>();
+            Shape("Echo Limit Upgrade", root, origin, PrimitiveType.Sphere, new Vector3(3f, 1.2f, 0f), Vector3.one * .65f, true).AddComponent<EchoLimitPickup>();
+            GameObject door = Shape("Exit Door", root, origin, PrimitiveType.Cube, new Vector3(8f, 2f, 0f), new Vector3(.7f, 4f, 4.7f), false);
             door.AddComponent<Rigidbody>().isKinematic = true;
             var doorway = door.AddComponent<BoxCollider>();
             doorway.isTrigger = true; doorway.size = new Vector3(4f, .9f, 1f);
@@ -133,12 +133,12 @@ namespace Play
             BuildPausePanel(Canvas("PauseCanvas"));
         }
 
-        static GameObject Shape(string name, GameObject parent, PrimitiveType type, Vector3 position, Vector3 scale, bool trigger)
+        static GameObject Shape(string name, GameObject parent, Vector3 origin, PrimitiveType type, Vector3 position, Vector3 scale, bool trigger)
         {
             GameObject go = GameObject.CreatePrimitive(type);
             go.name = name;
             go.transform.SetParent(parent.transform);
-            go.transform.position = position;
+            go.transform.position = origin + position;
             go.transform.localScale = scale;
             go.GetComponent<Collider>().isTrigger = trigger;
             return go;

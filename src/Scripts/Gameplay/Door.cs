@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Game.LevelSystem;
 using UnityEngine;
 
 namespace EchoPlatformer
@@ -104,6 +105,11 @@ namespace EchoPlatformer
                 if (pauseGameOnWin)
                 {
                     Time.timeScale = 0f;
+                }
+
+                if (triggerLevelCompletion && LevelManager.Instance)
+                {
+                    LevelManager.Instance.CompleteCurrentLevel();
                 }
             }
             else
