@@ -1,5 +1,6 @@
 using Game.LevelSystem;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 
 namespace Game.GameplayUI
@@ -28,6 +29,14 @@ namespace Game.GameplayUI
             retryButton.onClick.AddListener(ResetCurrentLevel);
 
             SetPauseState(false);
+        }
+
+        private void Update()
+        {
+            if (pauseWithEscapeKey && Keyboard.current != null && Keyboard.current.escapeKey.wasPressedThisFrame)
+            {
+                TogglePausePanel();
+            }
         }
 
         public void OpenPausePanel()
