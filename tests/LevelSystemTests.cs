@@ -188,7 +188,8 @@ namespace Tests
         public void Direct_level_play_loads_the_bootstrap_then_the_same_level_and_shows_the_gameplay_screen()
         {
             Start("level");
-            Assert.Equal("SCN_Level01", SceneManager.GetSceneAt(0).name);
+            Assert.True(SceneManager.GetSceneByName("SCN_Level01").isLoaded);
+            Assert.Equal(1, SceneManager.sceneCount);
             string screen = Run("wait 10");
             Assert.True(SceneManager.GetSceneByName("SCN_GameBootstrap").isLoaded);
             Assert.Equal("level_01", Levels.CurrentLevel.LevelId);
@@ -206,6 +207,8 @@ namespace Tests
             Log();
             Run("hold e 1", "hold d 10", "hold e 1", "wait 1", "hold space 2");
             Assert.Equal("[fmod] event:/SFX/Summon at (-6.00, 1.13, 0.00)\n[fmod] event:/SFX/PlayerJump at (-5.00, 1.13, 0.00)\n", Log());
+            Levels.CurrentPlayer.Motor.PlayFootstepSound();
+            Assert.Equal("", Log());
         }
 
         [Fact]

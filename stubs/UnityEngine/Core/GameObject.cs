@@ -19,7 +19,6 @@ namespace UnityEngine
         public int layer;
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] components) : this(name, components.Contains(typeof(RectTransform)), true)
         {
@@ -144,7 +143,7 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Transform parent { get => parentT; set => SetParent(value); }
-        public Transform root => parentT is null ? this : parentT.root;
+        internal Transform root => parentT is null ? this : parentT.root;
         public Vector3 localPosition { get => localPos; set => localPos = value; }
         public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }

@@ -8,7 +8,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public class Object
     {
@@ -39,7 +39,6 @@ namespace UnityEngine
         public static T FindFirstObjectByType<T>() where T : Object => Host.LiveComponents<T>().FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => FindFirstObjectByType<T>();
 
-        public static T Instantiate<T>(T original) where T : Object => Clone(original, null, true, null, default);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null, default);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Clone(original, parent, worldPositionStays, null, default);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, true, position, rotation);
@@ -47,21 +46,14 @@ namespace UnityEngine
 
         static T Clone<T>(T original, Transform parent, bool worldStays, Vector3? position, Quaternion rotation) where T : Object
         {
-            GameObject source = original as GameObject ?? (original as Component)?.gameObject;
-            if (source is null)
-            {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                Serialization.Copy(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
-                copy.name = original.name + "(Clone)";
-                return (T)copy;
-            }
+            GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject root = CloneTree(source, map);
             foreach (var pair in map.ToList())
                 if (pair.Key is Component from && !(from is Transform)) Serialization.Copy(from, (Component)pair.Value, map);
             root.name = source.name + "(Clone)";
-            if (parent) root.transform.SetParent(parent, worldStays); else root.JoinScene(SceneManager.TargetScene);
             if (position.HasValue) root.transform.SetPositionAndRotation(position.Value, rotation);
+            if (parent) root.transform.SetParent(parent, worldStays); else root.JoinScene(SceneManager.TargetScene);
             Host.Awaken(root);
             return (T)map[original];
         }

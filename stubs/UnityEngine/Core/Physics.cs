@@ -73,12 +73,11 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point, normal;
-        public float distance;
         public Collider collider;
         public Rigidbody rigidbody => collider ? collider.attachedRigidbody : null;
     }
 
-    public struct ContactPoint { public Vector3 normal, point; }
+    public struct ContactPoint { public Vector3 normal; }
 
     public sealed class Collision
     {
@@ -88,7 +87,7 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity = new Vector3(0, -9.81f, 0);
+        static readonly Vector3 gravity = new Vector3(0, -9.81f, 0);
         public static int defaultSolverIterations = 6, defaultSolverVelocityIterations = 1;
         static Dictionary<(Rigidbody, Object), Collision> touching = new Dictionary<(Rigidbody, Object), Collision>();
         static HashSet<(Collider, Collider)> overlapping = new HashSet<(Collider, Collider)>();
@@ -128,7 +127,7 @@ namespace UnityEngine
                 best = enter;
                 Vector3 normal = Vector3.zero; normal[axis] = -Mathf.Sign(dir[axis]);
                 Vector3 at = origin + dir * enter;
-                hitInfo = new RaycastHit { point = Clamp(at, min, max), normal = normal, distance = enter, collider = c };
+                hitInfo = new RaycastHit { point = Clamp(at, min, max), normal = normal, collider = c };
             }
             return hitInfo.collider != null;
         }
@@ -194,7 +193,7 @@ namespace UnityEngine
                     if (v[axis] * sign < 0f) { v[axis] = 0f; body.linearVelocity = v; }
                     Object key = (Object)other.attachedRigidbody ?? other;
                     if (!contacts.TryGetValue((body, key), out Collision collision)) contacts[(body, key)] = collision = new Collision();
-                    collision.list.Add(new ContactPoint { normal = normal, point = Clamp(mine.transform.position, bMin, bMax) });
+                    collision.list.Add(new ContactPoint { normal = normal });
                 }
         }
 

@@ -34,7 +34,7 @@ namespace UnityEngine
     }
 
     public sealed class MeshRenderer : Renderer { }
-    public sealed class MeshFilter : Component { }
+    internal sealed class MeshFilter : Component { }
 
     public sealed class LineRenderer : Renderer
     {
@@ -46,7 +46,6 @@ namespace UnityEngine
         public int positionCount { get => positions.Length; set => System.Array.Resize(ref positions, value); }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
         public void SetPositions(Vector3[] values) { positionCount = values.Length; values.CopyTo(positions, 0); }
-        public Vector3 GetPosition(int index) => positions[index];
     }
 
     public sealed class TextMesh : Component

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
+        internal bool isDone;
     }
 }
 
@@ -27,7 +27,6 @@ namespace UnityEngine.SceneManagement
     {
         internal readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
-        public string name => data?.name;
         public bool isLoaded => data != null && data.isLoaded;
         public bool IsValid() => isLoaded;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(go => !go.destroyed).ToArray();
@@ -51,7 +50,6 @@ namespace UnityEngine.SceneManagement
         public static int sceneCount => loaded.Count;
         public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(s => s.name == name));
-        public static Scene GetActiveScene() => new Scene(active);
         public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; active = scene.data; return true; }
         public static void MoveGameObjectToScene(GameObject go, Scene scene) { if (go.transform.parent is null && scene.isLoaded) go.JoinScene(scene.data); }
 
