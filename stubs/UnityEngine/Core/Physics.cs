@@ -204,7 +204,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     Collider a = colliders[i], b = colliders[j];
-                    if (!a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject) continue;
+                    if (!a.isTrigger && !b.isTrigger || a.gameObject == b.gameObject || a.attachedRigidbody is Rigidbody body && body == b.attachedRigidbody) continue;
                     a.Bounds(out Vector3 aMin, out Vector3 aMax);
                     b.Bounds(out Vector3 bMin, out Vector3 bMax);
                     if (Overlap(aMin, aMax, bMin, bMax)) now.Add((a, b));
