@@ -42,8 +42,7 @@ namespace UnityEngine
             if (value == active) return;
             bool was = Live;
             active = value;
-            if (was && !Live) Host.Deactivate(this);
-            else if (!was && Live) Host.Awaken(this);
+            Host.LiveChanged(this, was);
         }
         internal void SetActiveSilently(bool value) => active = value;
 
@@ -177,8 +176,7 @@ namespace UnityEngine
             SetParentRaw(p);
             if (p is null) gameObject.JoinScene(scene);
             if (worldPositionStays) { position = pos; rotation = rot; }
-            if (was && !gameObject.Live) Host.Deactivate(gameObject);
-            else if (!was && gameObject.Live) Host.Awaken(gameObject);
+            Host.LiveChanged(gameObject, was);
         }
         internal void SetParentRaw(Transform p)
         {
