@@ -16,18 +16,12 @@ namespace Tests
         static LevelManager Levels => LevelManager.Instance;
         static GameplayPanel Panel => FindAll<GameplayPanel>().Single(p => p.gameObject.scene == Levels.CurrentLevel.Scene);
 
-        static string PlayFirstLevel()
-        {
-            Start("game");
-            return Run("wait 3", "click PLAY", "click First Echo", "wait 5");
-        }
-
         static Image[] Slots() => Panel.CloneCapacityPanel.GetComponentsInChildren<CapacitySlotView>().Select(s => s.GetComponent<Image>()).ToArray();
 
         [Fact]
         public void The_capacity_panel_follows_echoes_made_deleted_and_reset()
         {
-            PlayFirstLevel();
+            PlayLevel("First Echo");
             Assert.Contains("ECHOES  1  /  2\n  COINS", Run("hold e 1", "hold d 10", "hold e 1", "hold d 10"));
             Assert.Equal(new[] { true, false }, Slots().Select(s => s.color == new Color(.25f, .85f, 1)));
             Assert.Contains("ECHOES  2  /  2\n  ECHO LIMIT REACHED", Run("hold e 1", "hold d 10", "hold e 1", "hold d 10"));
@@ -41,7 +35,7 @@ namespace Tests
         [Fact]
         public void The_skill_buttons_show_ready_recording_unavailable_and_replaying()
         {
-            PlayFirstLevel();
+            PlayLevel("First Echo");
             SkillButtonView anchor = Panel.SkillPanel.AnchorSkill, loop = Panel.SkillPanel.LoopSkill;
             var style = ScriptableObject.CreateInstance<UIButtonStyle>();
             Color Background(SkillButtonView v) => v.GetComponent<Image>().color;
@@ -63,7 +57,7 @@ namespace Tests
         [Fact]
         public void The_resource_counts_follow_the_inventory_of_the_bound_player()
         {
-            PlayFirstLevel();
+            PlayLevel("First Echo");
             Assert.Contains("COINS  1\n  KEYS  1  +1", Run("hold d 70"));
             Levels.RespawnCurrentPlayer(Levels.CurrentPlayer);
             Assert.Contains("COINS  0  -1\n  KEYS  0  -1", Run("wait 2"));
@@ -85,7 +79,7 @@ namespace Tests
         [Fact]
         public void The_presenter_shows_and_hides_the_selected_object_and_notifications()
         {
-            PlayFirstLevel();
+            PlayLevel("First Echo");
             var presenter = Panel.GetComponent<GameplayPanelPresenter>();
             presenter.SetSelectedObject(new SelectedObjectUIData
             {
@@ -104,7 +98,7 @@ namespace Tests
         [Fact]
         public void Pause_stops_time_until_resume_and_retry_or_main_menu_run_it_again()
         {
-            PlayFirstLevel();
+            PlayLevel("First Echo");
             foreach (string[] pause in new[] { new[] { "click PAUSE", "click RESUME" }, new[] { "hold escape 1", "hold escape 1" } })
             {
                 string screen = Run(pause[0]);

@@ -48,9 +48,6 @@ namespace Tests
     {
         static LevelManager Levels => LevelManager.Instance;
 
-        /// <summary>From the game start: PLAY, then the level whose button reads title, until it plays.</summary>
-        static string Play(string title) => Run("wait 3", "click PLAY", "click " + title, "wait 5");
-
         static string Complete() => Run("hold d 140");
 
         [Fact]
@@ -95,8 +92,7 @@ namespace Tests
         [Fact]
         public void The_player_collects_a_coin_and_a_key_and_an_echo_drops_what_it_carries_where_it_restarts()
         {
-            Start("game");
-            Play("First Echo");
+            PlayLevel("First Echo");
             Assert.Contains("COINS  1\n  KEYS  1  +1", Run("hold d 70"));
             Run("hold e 1", "hold d 20", "hold e 1", "hold d 20");
             EchoController echo = Echoes.Echoes.Single();
@@ -116,8 +112,7 @@ namespace Tests
         [Fact]
         public void The_key_opens_the_exit_door_and_completes_the_level()
         {
-            Start("game");
-            Play("First Echo");
+            PlayLevel("First Echo");
             string screen = Complete();
             Assert.Contains("HOÀN THÀNH MÀN CHƠI  FIRST ECHO  XU THU THẬP ĐƯỢC  ●  1\n  [MAIN MENU]\n  [CHƠI LẠI]\n  [MÀN TIẾP THEO]", screen);
             Assert.Contains("KEYS  0  -1", screen);
@@ -129,8 +124,7 @@ namespace Tests
         [Fact]
         public void The_popup_returns_to_the_menu_replays_or_goes_on_until_the_last_level()
         {
-            Start("game");
-            Play("First Echo");
+            PlayLevel("First Echo");
             Complete();
             Run("click MÀN TIẾP THEO", "wait 5");
             Assert.Equal(1f, Time.timeScale);
@@ -152,8 +146,7 @@ namespace Tests
         [Fact]
         public void After_the_player_dies_the_level_is_reset_respawnDelay_later()
         {
-            Start("game");
-            Play("First Echo");
+            PlayLevel("First Echo");
             PlayerController before = Levels.CurrentPlayer;
             LevelBase level = Levels.CurrentLevel;
             Run("hold a 60", "wait 40");
@@ -171,8 +164,7 @@ namespace Tests
         [Fact]
         public void RespawnCurrentPlayer_clears_the_echoes_and_binds_a_new_player_at_the_spawn_point()
         {
-            Start("game");
-            Play("First Echo");
+            PlayLevel("First Echo");
             Run("hold e 1", "hold d 10", "hold e 1", "hold d 10");
             PlayerController before = Levels.CurrentPlayer;
             Assert.Single(Echoes.Echoes);
@@ -202,8 +194,7 @@ namespace Tests
         [Fact]
         public void An_echo_summons_and_a_jump_plays_through_the_sound_manager()
         {
-            Start("game");
-            Play("First Echo");
+            PlayLevel("First Echo");
             Log();
             Run("hold e 1", "hold d 10", "hold e 1", "wait 1", "hold space 2");
             Assert.Equal("[fmod] event:/SFX/Summon at (-6.00, 1.13, 0.00)\n[fmod] event:/SFX/PlayerJump at (-5.00, 1.13, 0.00)\n", Log());

@@ -22,6 +22,13 @@ namespace Tests
             Assert.True(Starts.Begin(start));
         }
 
+        /// <summary>From the game start: PLAY, then the level whose button reads title, until it plays.</summary>
+        public static string PlayLevel(string title)
+        {
+            Start("game");
+            return Run("wait 3", "click PLAY", "click " + title, "wait 5");
+        }
+
         /// <summary>Runs input commands (wait N, hold KEYS N, click LABEL) and returns the last screen.</summary>
         public static string Run(params string[] commands)
         {
