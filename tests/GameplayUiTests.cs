@@ -93,6 +93,7 @@ namespace Tests
             string screen = Run("wait 1");
             Assert.DoesNotContain("Exit Door  Door", screen);
             Assert.DoesNotContain("Key required", screen);
+            Assert.False(Panel.NotificationPanel.gameObject.activeSelf);
         }
 
         [Fact]

@@ -5,9 +5,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+    public enum QueryTriggerInteraction { Ignore, Collide }
+    public enum RigidbodyInterpolation { None, Interpolate }
+    public enum CollisionDetectionMode { ContinuousDynamic }
     [Flags] public enum RigidbodyConstraints { None = 0, FreezeRotation = 112 }
 
     public struct LayerMask

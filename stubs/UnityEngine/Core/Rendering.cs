@@ -4,11 +4,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum LightType { Spot, Directional, Point }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum LightType { Directional, Point }
+    public enum TextAnchor { MiddleCenter }
+    public enum TextAlignment { Center }
+    public enum FontStyle { Normal, Bold }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class Shader : Object
     {

@@ -31,7 +31,7 @@ namespace UnityEngine.UI
 
     public sealed class CanvasScaler : Behaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ScaleWithScreenSize }
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution;
         public float matchWidthOrHeight;
