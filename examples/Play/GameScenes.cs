@@ -81,14 +81,14 @@ namespace Play
             Transform canvas = Canvas("FrontendCanvas");
             GameObject menu = Ui("MainMenu", canvas);
             Label(menu.transform, "Title", "ONE MORE ECHO");
-            Button(menu.transform, "PLAY", () => UIManager.Instance.ShowLevelSelect());
+            var frontend = canvas.gameObject.AddComponent<FrontendController>();
+            Button(menu.transform, "PLAY", frontend.ShowLevelSelect);
             GameObject select = Ui("LevelSelect", canvas);
             select.SetActive(false);
             Label(select.transform, "Title", "SELECT LEVEL");
             var controller = select.AddComponent<LevelSelectController>();
             Set(controller, "catalog", Catalog); Set(controller, "buttonPrefab", levelButtonPrefab);
             Set(controller, "buttonContainer", Ui("Levels", select.transform).transform); Set(controller, "lockSequentially", true);
-            var frontend = canvas.gameObject.AddComponent<FrontendController>();
             Set(frontend, "mainMenuRoot", menu); Set(frontend, "levelSelectRoot", select); Set(frontend, "levelSelect", controller);
         }
 

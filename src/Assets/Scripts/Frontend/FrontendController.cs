@@ -26,6 +26,8 @@ namespace Game.Frontend
             if (screen == FrontendScreen.LevelSelect) levelSelect.Rebuild();
         }
 
+        public void ShowLevelSelect() => UIManager.Instance.ShowLevelSelect();
+
         public void BeginLevelLoad(string levelId)
         {
             LevelManager levels = LevelManager.Instance;
