@@ -315,6 +315,15 @@ namespace Tests
         }
 
         [Fact]
+        public void The_echo_limit_pickup_starts_each_fall_at_rest_and_can_still_be_taken_after_half_a_minute()
+        {
+            Start("echo");
+            Run("wait 1800");
+            Place(Player, 29f);
+            Assert.Contains("echoes 0/3", Run("wait 90"));
+        }
+
+        [Fact]
         public void The_moving_platform_carries_a_character_and_lends_its_speed_to_a_jump()
         {
             Start("echo");

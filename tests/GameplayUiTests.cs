@@ -77,6 +77,14 @@ namespace Tests
         }
 
         [Fact]
+        public void Taking_the_echo_limit_pickup_shows_the_new_maximum_and_lifts_the_full_warning()
+        {
+            PlayLevel("First Echo");
+            Assert.Contains("ECHOES  2  /  2\n  ECHO LIMIT REACHED", Run("hold e 1", "wait 10", "hold e 1", "hold d 20", "hold e 1", "wait 10", "hold e 1", "hold d 20"));
+            Assert.Contains("ECHOES  2  /  3\n  COINS", Run("hold d 48"));
+        }
+
+        [Fact]
         public void The_presenter_shows_and_hides_the_selected_object_and_notifications()
         {
             PlayLevel("First Echo");

@@ -15,7 +15,7 @@ namespace EchoPlatformer
             if (Owner) return;
             if (other.GetComponentInParent<PlayerController>())
             {
-                game.maxEchoes++;
+                game.RaiseEchoLimit();
                 game.UnregisterPickup(this);
                 Destroy(gameObject);
             }
@@ -39,6 +39,6 @@ namespace EchoPlatformer
             Owner = null;
             if (GetComponent<Rigidbody>()) GetComponent<Rigidbody>().isKinematic = false;
         }
-        private void FixedUpdate() { if (!Owner && transform.position.y < -5f) transform.position = SpawnPoint; }
+        private void FixedUpdate() { if (!Owner && transform.position.y < -5f) { transform.position = SpawnPoint; if (GetComponent<Rigidbody>()) GetComponent<Rigidbody>().linearVelocity = Vector3.zero; } }
     }
 }

@@ -171,6 +171,7 @@ namespace EchoPlatformer
         }
 
         public void UnregisterPickup(EchoLimitPickup pickup) { pickups.Remove(pickup); }
+        public void RaiseEchoLimit() { maxEchoes++; UpdateDeletionWarning(); EchoCapacityChanged?.Invoke(); }
 
         public void BuildWorld()
         {
