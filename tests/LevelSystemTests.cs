@@ -69,6 +69,9 @@ namespace Tests
             ProgressionService.MarkCompleted("level_01");
             UIManager.Instance.ShowMainMenu();
             Assert.Contains("[First Echo] Take the key to the exit door. · Completed\n  [Second Echo] Challenge · Play", Run("click PLAY"));
+            ProgressionService.ResetProgress();
+            UIManager.Instance.ShowMainMenu();
+            Assert.Contains("[First Echo] Take the key to the exit door. · Play\n  [Second Echo] Challenge · Locked (disabled)", Run("click PLAY"));
         }
 
         [Fact]
@@ -139,6 +142,27 @@ namespace Tests
             Complete();
             string screen = Run("click MAIN MENU", "wait 3");
             Assert.Equal("-- frame " + Host.FrameCount + "\n  ONE MORE ECHO\n  [PLAY]", screen);
+            Assert.Null(Levels.CurrentLevel);
+            Assert.Equal(2, SceneManager.sceneCount);
+        }
+
+        [Fact]
+        public void A_request_while_a_reset_or_the_return_to_the_menu_runs_is_refused()
+        {
+            PlayLevel("First Echo");
+            Log();
+            Levels.ResetCurrentLevel();
+            Levels.ResetCurrentLevel();
+            Assert.Contains("[warning] Cannot reset level because a level transition is already in progress.", Log());
+            Run("wait 8");
+            Assert.Equal(LevelTransitionState.Idle, Levels.State);
+            Assert.Equal(3, SceneManager.sceneCount);
+            Assert.True(SceneManager.GetSceneByName("SCN_Level01").isLoaded);
+            Assert.Equal(-6f, Levels.CurrentPlayer.transform.position.x);
+
+            Levels.LoadBackToMainMenu();
+            do { Levels.LoadLevel("level_02"); Host.Frame(); } while (SceneManager.GetSceneByName("SCN_Loading").isLoaded);
+            Assert.Equal("-- frame " + (Host.FrameCount + 5) + "\n  ONE MORE ECHO\n  [PLAY]", Run("wait 5"));
             Assert.Null(Levels.CurrentLevel);
             Assert.Equal(2, SceneManager.sceneCount);
         }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction
     {
-        internal bool isDone;
+        public bool isDone { get; internal set; }
     }
 }
 

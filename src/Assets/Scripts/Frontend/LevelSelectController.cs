@@ -39,6 +39,6 @@ namespace Game.Frontend
         public static bool IsCompleted(string levelId) => !string.IsNullOrEmpty(levelId) && PlayerPrefs.GetInt(CompletedPrefix + levelId, 0) == 1;
         public static void SetLastPlayed(string levelId) { if (!string.IsNullOrEmpty(levelId)) { PlayerPrefs.SetString(LastLevelKey, levelId); PlayerPrefs.Save(); } }
         public static void MarkCompleted(string levelId) { if (!string.IsNullOrEmpty(levelId)) { PlayerPrefs.SetInt(CompletedPrefix + levelId, 1); PlayerPrefs.Save(); } }
-        public static void ResetProgress() { PlayerPrefs.DeleteKey(LastLevelKey); }
+        public static void ResetProgress() { PlayerPrefs.DeleteKey(LastLevelKey); if (LevelManager.Instance) foreach (string levelId in LevelManager.Instance.GetLevelIds()) PlayerPrefs.DeleteKey(CompletedPrefix + levelId); }
     }
 }

@@ -17,6 +17,7 @@ namespace Game.Frontend
 
         private FrontendController frontend;
         private Coroutine transition;
+        private AsyncOperation frontendLoading;
         private bool completionSubscribed;
 
         public static UIManager Instance { get; private set; }
@@ -109,8 +110,9 @@ namespace Game.Frontend
             Scene scene = SceneManager.GetSceneByName(frontendSceneName);
             if (!scene.isLoaded)
             {
-                AsyncOperation loading = SceneManager.LoadSceneAsync(frontendSceneName,
+                AsyncOperation loading = frontendLoading is { isDone: false } ? frontendLoading : SceneManager.LoadSceneAsync(frontendSceneName,
                     LoadSceneMode.Additive);
+                frontendLoading = loading;
                 if (loading == null)
                 {
                     Debug.LogError($"UIManager could not load UI scene '{frontendSceneName}'.", this);

@@ -99,8 +99,7 @@ namespace Game.GameplayUI
 
         private void ResumeTime()
         {
-            isPaused = false;
-            Time.timeScale = 1f;
+            SetPauseState(false);
         }
 
         private void OnDestroy()

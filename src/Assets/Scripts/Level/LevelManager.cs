@@ -68,7 +68,7 @@ public sealed partial class LevelManager : MonoBehaviour {
   if(!level||count!=1||level.Definition!=definition){ if(scene.IsValid()) yield return SceneManager.UnloadSceneAsync(scene); Fail(id,count!=1?$"Expected one LevelBase, found {count}.":"LevelBase uses a different definition."); yield return EnsureLoadingScene(false); yield break;}
   var previous=CurrentLevel; yield return Activate(level); if(previous&&previous!=level)yield return UnloadRoutine(previous,false);
   yield return EnsureLoadingScene(false); State=LevelTransitionState.Idle; }
- IEnumerator ReloadRoutine(LevelBase level){ var id=level.LevelId; yield return EnsureLoadingScene(true); yield return UnloadRoutine(level,false); yield return LoadRoutine(id); }
+ IEnumerator ReloadRoutine(LevelBase level){ var id=level.LevelId; State=LevelTransitionState.UnloadingPrevious; yield return EnsureLoadingScene(true); yield return UnloadRoutine(level,false); yield return LoadRoutine(id); }
  IEnumerator AdoptLoadedLevel(LevelBase level){
   yield return EnsureLoadingScene(true);
   LevelTransitionStarted?.Invoke(level.LevelId);
@@ -83,11 +83,11 @@ public sealed partial class LevelManager : MonoBehaviour {
   State=LevelTransitionState.Activating; SceneManager.SetActiveScene(level.Scene); RemoveAuthoredPlayers(level.Scene); SpawnPlayer(level); if(level.GameplayRoot)level.GameplayRoot.SetActive(true);
   BindLevelGameplay(level.Scene); yield return level.Enter(); CurrentLevel=level; LevelLoaded?.Invoke(level);
   yield return level.StartLevel(); LevelStarted?.Invoke(level); }
- IEnumerator UnloadRoutine(LevelBase level,bool hideLoading=true){ if(hideLoading)yield return EnsureLoadingScene(true); State=LevelTransitionState.UnloadingPrevious;
+ IEnumerator UnloadRoutine(LevelBase level,bool hideLoading=true){ State=LevelTransitionState.UnloadingPrevious; if(hideLoading)yield return EnsureLoadingScene(true);
   BeforeLevelUnload?.Invoke(level); yield return level.StopLevel(); yield return level.Exit(); string id=level.LevelId; var scene=level.Scene;
   if(CurrentPlayer&&CurrentPlayer.gameObject.scene==scene)CurrentPlayer=null; if(CurrentLevel==level)CurrentLevel=null;
   if(scene.IsValid()&&scene.isLoaded)yield return SceneManager.UnloadSceneAsync(scene); LevelUnloaded?.Invoke(id);
-  if(hideLoading)yield return EnsureLoadingScene(false); State=LevelTransitionState.Idle; }
+  if(hideLoading){yield return EnsureLoadingScene(false); State=LevelTransitionState.Idle;} }
  IEnumerator EnsureLoadingScene(bool show){ var scene=SceneManager.GetSceneByName(LoadingSceneName);
   if(show&&!scene.isLoaded){yield return SceneManager.LoadSceneAsync(LoadingSceneName,LoadSceneMode.Additive);scene=SceneManager.GetSceneByName(LoadingSceneName);} 
   if(!scene.isLoaded)yield break; var ui=FindComponentInScene<LoadingScreen>(scene);
@@ -122,10 +122,10 @@ public sealed partial class LevelManager : MonoBehaviour {
  static LevelBase FindLevel(Scene scene,out int count){count=0;LevelBase found=null; if(!scene.IsValid())return null; foreach(var root in scene.GetRootGameObjects()) foreach(var level in root.GetComponentsInChildren<LevelBase>(true)){count++;found=level;} return found;}
  static T FindComponentInScene<T>(Scene scene) where T:Component{ if(!scene.IsValid()||!scene.isLoaded)return null; foreach(var root in scene.GetRootGameObjects()){var c=root.GetComponentInChildren<T>(true); if(c)return c;} return null;}
  void Fail(string id,string message){State=LevelTransitionState.Failed;Debug.LogError($"Failed to load level '{id}': {message}");LevelLoadFailed?.Invoke(id,message);}
- IEnumerable<string> GetLevelIds(){ if(!catalog)yield break; foreach(var level in catalog.Levels) if(level)yield return level.LevelId; }
+ public IEnumerable<string> GetLevelIds(){ if(!catalog)yield break; foreach(var level in catalog.Levels) if(level)yield return level.LevelId; }
  IEnumerator ResetCurrentLevelRoutine(){
   LevelBase level=CurrentLevel; if(!level){Debug.LogWarning("Reset level failed because the current level is missing.",this);yield break;}
-  string levelId=level.LevelId;
+  string levelId=level.LevelId; State=LevelTransitionState.UnloadingPrevious;
 
   // Cover before removing old level/player
   yield return EnsureLoadingScene(true);
@@ -139,10 +139,11 @@ public sealed partial class LevelManager : MonoBehaviour {
   // Hide loading after fresh level is ready
   yield return EnsureLoadingScene(false);
 
+  if(State==LevelTransitionState.Failed)yield break;
   UIManager.Instance?.ShowGameplay();
   State=LevelTransitionState.Idle;}
 
- IEnumerator LoadBackToMainMenuRoutine(){
+ IEnumerator LoadBackToMainMenuRoutine(){ State=LevelTransitionState.UnloadingPrevious;
   yield return EnsureLoadingScene(true);
   LevelBase level=CurrentLevel; if(level)yield return UnloadRoutine(level,false);
   if(!UIManager.Instance){Debug.LogError("Cannot return to main menu because UIManager.Instance is unavailable.",this);yield return EnsureLoadingScene(false);State=LevelTransitionState.Failed;yield break;}
