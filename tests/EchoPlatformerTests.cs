@@ -289,6 +289,13 @@ namespace Tests
             Place(Player, -5f, 1.6f, 12);
             Assert.Equal("Crushed", Player.LastReason);
             Assert.True(Player.Dead);
+
+            Run("hold r 1", "wait 2");
+            GameObject ceiling = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            ceiling.transform.position = new Vector3(-8f, 2.4f, 0f);
+            ceiling.transform.localScale = new Vector3(2f, .5f, 3f);
+            Place(Player, -8f, 1.2f, 12);
+            Assert.Equal("Crushed", Player.LastReason);
         }
 
         [Fact]

@@ -7,13 +7,18 @@ namespace EchoPlatformer
     {
         public float confirmationTime = .12f;
         private float opposedContactTime;
+        private float contactStepTime = -1f;
+        private bool horizontal, vertical, positiveY, negativeY, opposedThisStep;
 
         private void OnCollisionStay(Collision collision)
         {
-            var horizontal = false;
-            var vertical = false;
-            var positiveY = false;
-            var negativeY = false;
+            // Contacts of every collider touched in one physics step count together.
+            if (contactStepTime != Time.fixedTime)
+            {
+                if (!opposedThisStep) opposedContactTime = 0f;
+                contactStepTime = Time.fixedTime;
+                horizontal = vertical = positiveY = negativeY = opposedThisStep = false;
+            }
             foreach (var contact in collision.contacts)
             {
                 var normal = contact.normal;
@@ -24,7 +29,9 @@ namespace EchoPlatformer
             }
 
             var opposedContact = (horizontal && vertical) || (positiveY && negativeY);
-            opposedContactTime = opposedContact ? opposedContactTime + Time.fixedDeltaTime : 0f;
+            if (!opposedContact || opposedThisStep) return;
+            opposedThisStep = true;
+            opposedContactTime += Time.fixedDeltaTime;
             if (opposedContactTime < confirmationTime) return;
 
             GetComponents<MonoBehaviour>()
