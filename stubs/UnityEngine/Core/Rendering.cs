@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering types (Renderer, Material, Shader, LineRenderer, TextMesh, Camera, Light, Animator, Canvas, CanvasGroup, textures, fonts): data only, nothing is drawn.
+// Stand-in for Unity's rendering types (Renderer, Material, Shader, LineRenderer, TextMesh, Camera, Light, Animator, Canvas, CanvasGroup, textures, fonts, BlendMode): data only, nothing is drawn.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -22,6 +22,7 @@ namespace UnityEngine
         public Color color { get; set; } = Color.white;
         public int renderQueue { get; set; }
         public void EnableKeyword(string keyword) => properties[keyword] = true;
+        public void DisableKeyword(string keyword) => properties[keyword] = false;
         public void SetColor(string property, Color value) => properties[property] = value;
         public void SetFloat(string property, float value) => properties[property] = value;
     }
@@ -124,4 +125,9 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawSphere(Vector3 center, float radius) { }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
 }

@@ -132,7 +132,7 @@ namespace EchoPlatformer
 
         private void UpdateDeletionWarning()
         {
-            foreach (EchoController echo in echoes) if (echo) echo.MarkedForDeletion = false;
+            foreach (EchoController echo in echoes) if (echo && echo.MarkedForDeletion) { echo.MarkedForDeletion = false; echo.GetComponent<Renderer>().material.DisableKeyword("_EMISSION"); }
             if (echoes.Count >= maxEchoes && echoes.Count > 0 && echoes[0])
             {
                 echoes[0].MarkedForDeletion = true;

@@ -11,7 +11,7 @@ namespace EchoPlatformer
         public Vector3 spawnPoint;
         public Quaternion facing;
         public float duration;
-        public readonly List<InputFrame> frames = new List<InputFrame>();
+        public List<InputFrame> frames = new List<InputFrame>();
         [NonSerialized] public RecordingPathVisual pathVisual;
     }
 }
