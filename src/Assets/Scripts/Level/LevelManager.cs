@@ -11,7 +11,7 @@ public sealed partial class LevelManager : MonoBehaviour {
  public const string BootstrapSceneName="SCN_GameBootstrap"; public const string LoadingSceneName="SCN_Loading";
  [SerializeField] LevelCatalog catalog; [SerializeField] string initialLevelId; [SerializeField] bool loadInitialLevel=true;
  [SerializeField]          private GameObject playerPrefab;
- [Header("Chienema")]
+ [Header("Cinemachine")]
  public CinemachineCamera followPlayer;
  public static LevelManager Instance {get;private set;}
  public LevelTransitionState State {get;private set;} public LevelBase CurrentLevel {get;private set;}
