@@ -8,7 +8,7 @@ namespace EchoPlatformer
         public float confirmationTime = .12f;
         private float opposedContactTime;
         private float contactStepTime = -1f;
-        private bool horizontal, vertical, positiveY, negativeY, opposedThisStep;
+        private bool negativeX, positiveX, positiveY, negativeY, opposedThisStep;
 
         private void OnCollisionStay(Collision collision)
         {
@@ -17,18 +17,18 @@ namespace EchoPlatformer
             {
                 if (!opposedThisStep) opposedContactTime = 0f;
                 contactStepTime = Time.fixedTime;
-                horizontal = vertical = positiveY = negativeY = opposedThisStep = false;
+                negativeX = positiveX = positiveY = negativeY = opposedThisStep = false;
             }
             foreach (var contact in collision.contacts)
             {
                 var normal = contact.normal;
-                horizontal |= normal.x < -.72f;
-                vertical |= normal.x > .72f;
+                negativeX |= normal.x < -.72f;
+                positiveX |= normal.x > .72f;
                 positiveY |= normal.y > .72f;
                 negativeY |= normal.y < -.72f;
             }
 
-            var opposedContact = (horizontal && vertical) || (positiveY && negativeY);
+            var opposedContact = (negativeX && positiveX) || (positiveY && negativeY);
             if (!opposedContact || opposedThisStep) return;
             opposedThisStep = true;
             opposedContactTime += Time.fixedDeltaTime;
