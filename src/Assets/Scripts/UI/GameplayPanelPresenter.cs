@@ -85,8 +85,7 @@ namespace Game.GameplayUI
         }
         private T FindInOwnScene<T>() where T : Component
         {
-            var owner = gameplayObject();
-            var scene = owner.scene;
+            var scene = gameObject.scene;
             if (!scene.IsValid() || !scene.isLoaded) return null;
             foreach (var root in scene.GetRootGameObjects())
             {
@@ -94,8 +93,6 @@ namespace Game.GameplayUI
                 if (item) return item;
             }
             return null;
-
-            GameObject gameplayObject() => gameObject;
         }
         private void HandleRecordingStarted()
         {

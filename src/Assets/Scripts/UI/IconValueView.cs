@@ -9,7 +9,7 @@ namespace Game.GameplayUI
         [SerializeField] private Text changeText;
         [SerializeField] private UIVisibilityController visibility;
         private int value;
-        public void SetIcon(Sprite s)       { if (icon) { icon.sprite=s; icon.enabled=(bool)s; } }
+        public void SetIcon(Sprite s)       { if (icon) { icon.sprite=s; icon.enabled=s; } }
         public void SetValue(int v)         => SetValue(v,false);
         public void SetValue(int v,bool animate)
         {
