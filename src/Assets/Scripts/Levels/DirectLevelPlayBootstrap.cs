@@ -40,7 +40,7 @@ namespace Game.LevelSystem
 
         internal static IEnumerator Load(GameObject runner)
         {
-            yield return SceneManager.LoadSceneAsync("SCN_GameBootstrap", LoadSceneMode.Single);
+            yield return SceneManager.LoadSceneAsync(LevelManager.BootstrapSceneName, LoadSceneMode.Single);
             Object.Destroy(runner);
         }
     }
